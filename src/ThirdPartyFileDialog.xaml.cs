@@ -143,8 +143,6 @@ namespace ThirdPartyUI
 
             Background = SystemColors.ControlBrush;
 
-            DataContext = this;
-
             Username = username;
 
             FileSelectionMode = SelectionMode.Extended;
@@ -200,6 +198,9 @@ namespace ThirdPartyUI
 
         private void FileDialogWindowLoaded(Object sender, RoutedEventArgs e)
         {
+            // The dialog raises no property changes, so its bindings read Username, FileSelectionMode,
+            // WindowTitle and SelectButtonText once, here, after the caller has set FileDialogMode.
+            DataContext = this;
             HideMinimizeAndMaximizeButtons();
         }
        
