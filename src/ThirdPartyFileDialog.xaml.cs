@@ -174,8 +174,25 @@ namespace ThirdPartyUI
                 InitializeTreeView(defaultFolderId);
             };
 
-            // Async callback not needed, no follow up to perform
-            fetchFolderHierarchyAction.BeginInvoke(null, null);
+            // The callback ends the call on the UI thread, so an exception from the manager (a network
+            // failure or an expired login) closes the open dialog and is rethrown out of ShowDialog
+            // instead of being lost with the async result. Once the dialog is closed, no one waits
+            // for the folders.
+            fetchFolderHierarchyAction.BeginInvoke(asyncResult => Dispatcher.BeginInvoke((Action)(() =>
+            {
+                try
+                {
+                    fetchFolderHierarchyAction.EndInvoke(asyncResult);
+                }
+                catch
+                {
+                    if (IsVisible)
+                    {
+                        Close();
+                        throw;
+                    }
+                }
+            })), null);
         }
         #endregion Constructor and Window Functionality
 
@@ -227,6 +244,8 @@ namespace ThirdPartyUI
                     // them to the root and SelectFolderViewModel treats a null Parent as a root.
                     InitializeParents(item);
                     FileTreeView.Items.Add(item);
+                    // The container is generated on layout, so it is forced here before the lookup.
+                    FileTreeView.UpdateLayout();
                     TreeViewItem viewItem = FileTreeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
                     viewItem.IsSelected = (FileTreeView.Items.Count == 1); // My Drive or Dropbox.
                 }
