@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -57,7 +58,14 @@ namespace ThirdPartyUI.Example
                                                                                 ThirdPartyFolderViewModel.FileType.Folder,
                                                                                 null,
                                                                                 null);
-                AddChildren(child, subdirectory);
+                try
+                {
+                    AddChildren(child, subdirectory);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A folder that may not be listed, such as Documents\My Music on Windows, shows empty.
+                }
                 folder.Items.Add(child);
             }
 
