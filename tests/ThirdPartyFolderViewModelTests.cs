@@ -27,7 +27,7 @@ namespace ThirdPartyUI.Tests
 
         #endregion
 
-        #region File size and date (job 10)
+        #region File size and date
 
         [Theory]
         [InlineData(null, 0.0, "")]
@@ -57,7 +57,7 @@ namespace ThirdPartyUI.Tests
 
         #endregion
 
-        #region Magic folder names (job 11)
+        #region Magic folder names
 
         [Theory]
         [InlineData(FolderNameID.MYDRIVE, "My Drive")]
@@ -72,7 +72,7 @@ namespace ThirdPartyUI.Tests
 
         #endregion
 
-        #region Change notification (job 12)
+        #region Change notification
 
         [Fact]
         public void ItemsIsRaisedForChildrenOfTheCurrentCollectionOnly()
