@@ -205,7 +205,7 @@ namespace ThirdPartyUI
         private void ListViewColumnDragHandler(object sender, DragDeltaEventArgs e)
         {
             var thumb = e.OriginalSource as Thumb;
-            if (thumb.TemplatedParent is System.Windows.Controls.GridViewColumnHeader header)
+            if (thumb.TemplatedParent is GridViewColumnHeader header)
                 if (header.Column.ActualWidth < MIN_COLUMN_WIDTH)
                     header.Column.Width = MIN_COLUMN_WIDTH;
         }
@@ -282,7 +282,7 @@ namespace ThirdPartyUI
             // Checks one whole level before descending; Any stops at the first branch that finds
             // the id. Returns false and selects nothing if the id is absent. In Export mode a root
             // match selects nothing yet still returns true.
-            if ((folderVM = vmList.FirstOrDefault(vm => vm.Id == folderIdToSelect)) != default)
+            if ((folderVM = vmList.FirstOrDefault(vm => vm.Id == folderIdToSelect)) != null)
             {
                 // The export target is a folder shown in its parent's file list, so the parent is
                 // opened in the tree and the folder is selected as a row; that row selection fills
